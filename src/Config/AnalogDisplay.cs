@@ -1,6 +1,6 @@
 using System;
 using Celeste.Mod.InputDisplay.Effects;
-using Celeste.Mod.InputDisplay.Layout;
+using static Celeste.Mod.InputDisplay.Config.Layout;
 using Celeste.Mod.InputDisplay.UI;
 using ImGuiNET;
 using Microsoft.Xna.Framework;
@@ -103,7 +103,7 @@ public class AnalogDisplay : IComponent {
     }
 
     public void Render(float x, float y, float w, float h, float scale, float fade,
-        Layout.Layout layout, Matrix spriteBatchMatrix) {
+        Layout layout, Matrix spriteBatchMatrix) {
         // While the layout overlay is open, hidden displays fade to 0.3 instead of 0 so they can
         // still be edited.
         float backgroundFade = Engine.Scene is IOverlayHandler overlayHandler &&
@@ -235,7 +235,7 @@ public class AnalogDisplay : IComponent {
     /// <summary>
     /// Throws for values outside the enum.
     /// </summary>
-    private static string ConditionName(ShowCondition condition) =>
+    internal static string ConditionName(ShowCondition condition) =>
         condition switch {
             ShowCondition.Always => "Always",
             ShowCondition.WhileController => "While using a Controller",
