@@ -1,5 +1,6 @@
 using System;
 using Celeste.Mod.InputDisplay.Config;
+using Celeste.Mod.InputDisplay.UI;
 using Monocle;
 
 namespace Celeste.Mod.InputDisplay;
@@ -52,11 +53,17 @@ public class InputDisplayModule : EverestModule {
     }
 
     /// <summary>
-    /// Draws the module's layout in the HUD's sprite batch.
+    /// Draws the module's layout in the HUD's sprite batch, and toggles the layout editor.
     /// </summary>
     private class LayoutRenderer : Entity {
         public LayoutRenderer() {
             Tag = Tags.HUD;
+        }
+
+        public override void Update() {
+            if (Settings.ToggleLayoutEditor.Pressed) {
+                LayoutConfigOverlay.Toggle((Level) Scene);
+            }
         }
 
         public override void Render() {

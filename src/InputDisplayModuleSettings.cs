@@ -12,6 +12,11 @@ public class InputDisplayModuleSettings : EverestModuleSettings {
     public float ReducedOpacity { get; set; } = 0.5f;
 
     /// <summary>
+    /// Opens and closes the layout editor in a level.
+    /// </summary>
+    public ButtonBinding ToggleLayoutEditor { get; set; } = new();
+
+    /// <summary>
     /// What dims while the player is under the layout: nothing, the whole layout, or only the
     /// components that overlap the player.
     /// </summary>

@@ -139,7 +139,7 @@ public class Effect {
     public EffectParameterCollection Parameters { get; } = new();
     public EffectTechnique CurrentTechnique { get; }
 
-    internal string Describe() => Name + string.Concat(Parameters.Parameters.Select(pair => " " + pair.Key + "=" + pair.Value.Value switch {
+    internal string Describe() => (Name ?? GetType().Name) + string.Concat(Parameters.Parameters.Select(pair => " " + pair.Key + "=" + pair.Value.Value switch {
         float[] values => string.Join(",", values),
         Texture2D texture => texture.Name,
         var value => Convert.ToString(value, CultureInfo.InvariantCulture)

@@ -1,7 +1,7 @@
 // Stand-in host: does the game's and Everest's part for the mod, and no more. It loads the mod
 // from its folder as Everest does, starts input, creates a level with a player, raises the
 // level-load event, then runs commands: bindings, controller focus, the player, the mod's settings,
-// and frames, of which it prints what was drawn.
+// the mouse, and frames, of which it prints what was drawn.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,7 +15,7 @@ namespace Host;
 
 public sealed class Game : IDisposable {
     private const string Usage =
-        "commands: press NAME, release NAME, controller on|off, player X Y, feather on|off, setting NAME VALUE, frame [N]";
+        "commands: press NAME, release NAME, controller on|off, player X Y, feather on|off, setting NAME VALUE, mouse X Y [down|up], frame [N]";
 
     private readonly TextWriter output;
     private readonly EverestModule module;
@@ -61,6 +61,13 @@ public sealed class Game : IDisposable {
                         ? Enum.Parse(property.PropertyType, value, ignoreCase: true)
                         : Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
                     break;
+                case ["mouse", var x, var y, .. var button] when button is [] or ["down" or "up"]:
+                    MInput.Mouse.Position = new Vector2(float.Parse(x, CultureInfo.InvariantCulture),
+                        float.Parse(y, CultureInfo.InvariantCulture));
+                    if (button is [var state]) {
+                        MInput.Mouse.CheckLeftButton = state == "down";
+                    }
+                    break;
                 case ["frame"]:
                     Frames(1);
                     break;
@@ -76,9 +83,10 @@ public sealed class Game : IDisposable {
         }
     }
 
-    /// <summary>A direction binding of the game's settings, by its name.</summary>
-    private static Binding FindBinding(string name) =>
-        typeof(Settings).GetField(name)?.GetValue(Settings.Instance) as Binding;
+    /// <summary>A direction binding of the game's settings, or a key binding of the mod's, by its name.</summary>
+    private Binding FindBinding(string name) =>
+        typeof(Settings).GetField(name)?.GetValue(Settings.Instance) as Binding ??
+        (module._Settings.GetType().GetProperty(name)?.GetValue(module._Settings) as ButtonBinding)?.Binding;
 
     /// <summary>Updates and renders count frames at 60 a second, then prints the last one's draws.</summary>
     private void Frames(int count) {
