@@ -148,8 +148,6 @@ public class Binding {
 
 public abstract class VirtualInput {
     public enum OverlapBehaviors {
-        CancelOut,
-        TakeOlder,
         TakeNewer
     }
 
@@ -159,17 +157,10 @@ public abstract class VirtualInput {
 
     public virtual void Update() { }
 
-    /// <summary>-1, 0 or 1 from the negative and positive bindings; both held is settled by overlap.</summary>
+    /// <summary>-1, 0 or 1 from the negative and positive bindings; of both held, the newer press wins.</summary>
     protected static int Axis(Binding[] negative, Binding[] positive, OverlapBehaviors overlap) {
         long negativeAt = negative.Max(binding => binding.PressedAt), positiveAt = positive.Max(binding => binding.PressedAt);
-        if (negativeAt == 0 || positiveAt == 0) {
-            return negativeAt != 0 ? -1 : positiveAt != 0 ? 1 : 0;
-        }
-        return overlap switch {
-            OverlapBehaviors.TakeNewer => positiveAt > negativeAt ? 1 : -1,
-            OverlapBehaviors.TakeOlder => positiveAt < negativeAt ? 1 : -1,
-            _ => 0
-        };
+        return negativeAt == positiveAt ? 0 : negativeAt > positiveAt ? -1 : 1;
     }
 }
 

@@ -43,7 +43,6 @@ public struct Vector2(float x, float y) {
     public static Vector2 One => new(1, 1);
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.X + b.X, a.Y + b.Y);
-    public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.X - b.X, a.Y - b.Y);
     public static Vector2 operator *(Vector2 a, float scale) => new(a.X * scale, a.Y * scale);
 
     public static Vector2 Transform(Vector2 position, Matrix matrix) {

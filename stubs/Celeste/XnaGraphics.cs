@@ -45,7 +45,6 @@ public struct VertexPositionColorTexture(Vector3 position, Color color, Vector2 
 }
 
 public class Texture2D(GraphicsDevice graphicsDevice, int width, int height) {
-    public GraphicsDevice GraphicsDevice { get; } = graphicsDevice;
     public int Width { get; } = width;
     public int Height { get; } = height;
     public string Name { get; set; }
