@@ -15,9 +15,9 @@ namespace Celeste.Mod.InputDisplay.UI;
 /// </summary>
 public class LayoutConfigOverlay : Overlay {
     /// <summary>
-    /// One ImGui context for the mod. The font atlas is the only texture its window draws with.
+    /// Made with the mod's one ImGui context. The font atlas is the only texture its window draws
+    /// with.
     /// </summary>
-    private static IntPtr context;
     private static Texture2D fontTexture;
     private static BasicEffect effect;
     private static readonly RasterizerState ScissorCullNone = new() { ScissorTestEnable = true };
@@ -43,7 +43,7 @@ public class LayoutConfigOverlay : Overlay {
     /// sprite batch is ended first and restarted after.
     /// </summary>
     public override void Render() {
-        if (context == IntPtr.Zero) {
+        if (effect == null) {
             CreateContext();
         }
         ImGuiIOPtr io = ImGui.GetIO();
@@ -75,7 +75,7 @@ public class LayoutConfigOverlay : Overlay {
     }
 
     private static unsafe void CreateContext() {
-        context = ImGui.CreateContext();
+        ImGui.CreateContext();
         ImGuiIOPtr io = ImGui.GetIO();
         // No imgui.ini, so the window opens at the same place each time.
         io.NativePtr->IniFilename = null;
