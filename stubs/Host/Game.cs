@@ -50,8 +50,7 @@ public sealed class Game : IDisposable {
                     MInput.ControllerHasFocus = words[1] == "on";
                     break;
                 case ["player", var x, var y]:
-                    player.Position = new Vector2(float.Parse(x, CultureInfo.InvariantCulture),
-                        float.Parse(y, CultureInfo.InvariantCulture));
+                    player.Position = ParsePosition(x, y);
                     break;
                 case ["feather", "on" or "off"]:
                     player.StateMachine.State = words[1] == "on" ? Player.StStarFly : Player.StNormal;
@@ -62,8 +61,7 @@ public sealed class Game : IDisposable {
                         : Convert.ChangeType(value, property.PropertyType, CultureInfo.InvariantCulture));
                     break;
                 case ["mouse", var x, var y, .. var button] when button is [] or ["down" or "up"]:
-                    MInput.Mouse.Position = new Vector2(float.Parse(x, CultureInfo.InvariantCulture),
-                        float.Parse(y, CultureInfo.InvariantCulture));
+                    MInput.Mouse.Position = ParsePosition(x, y);
                     if (button is [var state]) {
                         MInput.Mouse.CheckLeftButton = state == "down";
                     }
@@ -82,6 +80,9 @@ public sealed class Game : IDisposable {
             output.WriteLine($"{e.Message} {Usage}");
         }
     }
+
+    private static Vector2 ParsePosition(string x, string y) =>
+        new(float.Parse(x, CultureInfo.InvariantCulture), float.Parse(y, CultureInfo.InvariantCulture));
 
     /// <summary>A direction binding of the game's settings, or a key binding of the mod's, by its name.</summary>
     private Binding FindBinding(string name) =>
