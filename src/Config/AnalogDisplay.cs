@@ -140,8 +140,8 @@ public class AnalogDisplay : IComponent {
         ColorEffect.Begin(IndicatorColor, spriteBatchMatrix);
         GFX.Gui["dot_outline"].DrawCentered(
             new Vector2(
-                x + h / 2 + Math.Clamp(valueX, -1f, 1f) * (w / 2),
-                y + w / 2 + Math.Clamp(valueY, -1f, 1f) * (h / 2)
+                x + w / 2 + Math.Clamp(valueX, -1f, 1f) * (w / 2),
+                y + h / 2 + Math.Clamp(valueY, -1f, 1f) * (h / 2)
             ), Color.White * fade, IndicatorSize * scale
         );
         ColorEffect.End();

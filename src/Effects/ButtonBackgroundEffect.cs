@@ -76,7 +76,7 @@ public static class ButtonBackgroundEffect {
         foreach (EffectPass pass in FxButton.CurrentTechnique.Passes) {
             pass.Apply();
             Engine.Instance.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList,
-                vertices, 0, 6, QuadIndices, 0, 2);
+                vertices, 0, vertices.Length, QuadIndices, 0, 2);
         }
     }
 }

@@ -57,7 +57,7 @@ public static class CircleBackgroundEffect {
         foreach (EffectPass pass in FxCircleBackground.CurrentTechnique.Passes) {
             pass.Apply();
             Engine.Instance.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList,
-                vertices, 0, 6, QuadIndices, 0, 2);
+                vertices, 0, vertices.Length, QuadIndices, 0, 2);
         }
     }
 }
