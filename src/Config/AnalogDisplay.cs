@@ -194,21 +194,21 @@ public class AnalogDisplay : IComponent {
     /// if other is not an AnalogDisplay.
     /// </summary>
     public IComponent ApplySettings(IComponent other) {
-        AnalogDisplay cd = (AnalogDisplay)other;
+        AnalogDisplay otherDisplay = (AnalogDisplay)other;
         return new AnalogDisplay {
             X = X,
             Y = Y,
             Width = Width,
             Height = Height,
-            IndicatorSize = cd.IndicatorSize,
-            OutlineSize = cd.OutlineSize,
-            IncludeGameplay = cd.IncludeGameplay,
-            IncludeMoveOnly = cd.IncludeMoveOnly,
-            IncludeDashOnly = cd.IncludeDashOnly,
-            Condition = cd.Condition,
-            IndicatorColor = cd.IndicatorColor,
-            BackgroundColor = cd.BackgroundColor,
-            OutlineColor = cd.OutlineColor
+            IndicatorSize = otherDisplay.IndicatorSize,
+            OutlineSize = otherDisplay.OutlineSize,
+            IncludeGameplay = otherDisplay.IncludeGameplay,
+            IncludeMoveOnly = otherDisplay.IncludeMoveOnly,
+            IncludeDashOnly = otherDisplay.IncludeDashOnly,
+            Condition = otherDisplay.Condition,
+            IndicatorColor = otherDisplay.IndicatorColor,
+            BackgroundColor = otherDisplay.BackgroundColor,
+            OutlineColor = otherDisplay.OutlineColor
         };
     }
 

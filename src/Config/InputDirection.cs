@@ -36,11 +36,11 @@ namespace Celeste.Mod.InputDisplay.Config {
 
         public void Render(float x, float y, float w, float h, float scale, float fade, Layout layout, Matrix spriteBatchMatrix) {
             // Hide when editing layout
-            var layoutEditing = Engine.Scene is IOverlayHandler { Overlay: LayoutConfigOverlay } ? 0.3f : 0f;
+            var backgroundFade = Engine.Scene is IOverlayHandler { Overlay: LayoutConfigOverlay } ? 0.3f : 0f;
             // Eases toward 1 while the show condition holds, otherwise toward 0, or toward 0.3
             // while the layout editor overlay is open, so hidden pieces stay faintly visible for
             // arranging. At a rate of 7 per second a full fade takes about 0.14 s.
-            selfFade = Calc.Approach(selfFade, Button.ConditionActive(Condition, layout) ? 1 : layoutEditing, Engine.DeltaTime * 7);
+            selfFade = Calc.Approach(selfFade, Button.ConditionActive(Condition, layout) ? 1 : backgroundFade, Engine.DeltaTime * 7);
             fade *= selfFade;
             if (fade <= 0) return;
             
@@ -82,9 +82,9 @@ namespace Celeste.Mod.InputDisplay.Config {
             ImGui.SeparatorText("Display");
             
             if (ImGui.BeginCombo("Show Condition", Button.ConditionName(Condition))) {
-                foreach (var probeCondition in Enum.GetValues<Button.ShowCondition>()) {
-                    if (ImGui.Selectable(Button.ConditionName(probeCondition), probeCondition == Condition))
-                        Condition = probeCondition;
+                foreach (var condition in Enum.GetValues<Button.ShowCondition>()) {
+                    if (ImGui.Selectable(Button.ConditionName(condition), condition == Condition))
+                        Condition = condition;
                 }
 
                 ImGui.EndCombo();

@@ -75,11 +75,11 @@ namespace Celeste.Mod.InputDisplay.Config {
             // Stays empty when no player is tracked.
             var playerRect = Rectangle.Empty;
             if (Engine.Scene.Tracker.GetEntity<Player>() is { } player) {
-                var normal = player.level.WorldToScreen(player.TopLeft);
-                var reversed = player.level.WorldToScreen(player.BottomRight);
+                var topLeft = player.level.WorldToScreen(player.TopLeft);
+                var bottomRight = player.level.WorldToScreen(player.BottomRight);
                 // WorldToScreen can swap the corners, so min and abs rebuild a rectangle with
                 // positive size. The 8 px inflate adds a margin on every side.
-                playerRect = new Rectangle((int) Math.Min(normal.X, reversed.X), (int) Math.Min(normal.Y, reversed.Y), (int) Math.Abs(normal.X - reversed.X), (int) Math.Abs(normal.Y - reversed.Y));
+                playerRect = new Rectangle((int) Math.Min(topLeft.X, bottomRight.X), (int) Math.Min(topLeft.Y, bottomRight.Y), (int) Math.Abs(topLeft.X - bottomRight.X), (int) Math.Abs(topLeft.Y - bottomRight.Y));
                 playerRect.Inflate(8, 8);
             }
             

@@ -132,11 +132,11 @@ public struct ColorConfig {
             float width = nextWidth - ImGui.GetStyle().ItemInnerSpacing.X * 2;
             if (config.Type == ColorEffect.ColorType.Solid) {
                 ImGui.PushItemWidth(width);
-                System.Numerics.Vector4 nums = new(config.SolidColor.X, config.SolidColor.Y, config.SolidColor.Z,
+                System.Numerics.Vector4 solidColor = new(config.SolidColor.X, config.SolidColor.Y, config.SolidColor.Z,
                     config.SolidColor.W);
                 ImGui.SameLine();
-                ImGui.ColorEdit4(label, ref nums, ImGuiColorEditFlags.AlphaBar);
-                config.SolidColor = new Vector4(nums.X, nums.Y, nums.Z, nums.W);
+                ImGui.ColorEdit4(label, ref solidColor, ImGuiColorEditFlags.AlphaBar);
+                config.SolidColor = new Vector4(solidColor.X, solidColor.Y, solidColor.Z, solidColor.W);
                 ImGui.PopItemWidth();
             } else {
                 // The remaining width is split between the speed and alpha sliders.
