@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Monocle;
 using YamlDotNet.Serialization;
-using MathHelper = Microsoft.Xna.Framework.MathHelper;
 
 namespace Celeste.Mod.InputDisplay.Config;
 

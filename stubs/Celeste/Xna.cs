@@ -107,6 +107,3 @@ public struct Rectangle(int x, int y, int width, int height) {
 
     public override string ToString() => $"{{X:{X} Y:{Y} Width:{Width} Height:{Height}}}";
 }
-
-/// <summary>The mod names it in a using alias and calls none of its members.</summary>
-public static class MathHelper;
