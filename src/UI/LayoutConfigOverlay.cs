@@ -20,7 +20,10 @@ public class LayoutConfigOverlay : Overlay {
     /// </summary>
     private static Texture2D fontTexture;
     private static BasicEffect effect;
-    private static readonly RasterizerState ScissorCullNone = new() { ScissorTestEnable = true };
+    private static readonly RasterizerState ScissorCullNone = new() {
+        CullMode = CullMode.None,
+        ScissorTestEnable = true
+    };
 
     /// <summary>
     /// Opens the editor in the level, or closes it. Opening it on a built-in layout makes the module

@@ -25,8 +25,11 @@ public class DepthStencilState {
     public static readonly DepthStencilState None = new();
 }
 
+public enum CullMode { None }
+
 public class RasterizerState {
     public static readonly RasterizerState CullNone = new();
+    public CullMode CullMode { get; init; }
     public bool ScissorTestEnable { get; init; }
 }
 
